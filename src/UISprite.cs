@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UISprite : MonoBehaviour
+{
+    public Sprite[] sprites;
+}

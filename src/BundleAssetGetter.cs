@@ -53,8 +53,6 @@ public class BundleAssetGetter : AssetGetter
 
         if (bundle == null)
         {
-            // The same params object is reused for every request, so queued entries share the
-            // latest name and callback.
             loadCallBackParams.callback = callBack;
             loadCallBackParams.name = name;
 

@@ -4,7 +4,9 @@ using System.Collections;
 using System.IO;
 using System;
 using System.Collections.Generic;
+using XLua;
 
+[LuaCallCSharp]
 public class UpdateLauncher : MonoBehaviour
 {
     public Text phraseText;

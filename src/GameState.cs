@@ -1,0 +1,9 @@
+/// <summary>
+/// State of the current level; Unknown is the default before Show.
+/// </summary>
+public enum GameState
+{
+    Unknown,
+    Playing,
+    Resulted
+}

@@ -50,7 +50,8 @@ function __xlua_tramp(cf)
 end
 function __xlua_wrap(name, cls) wraps[name] = cls end
 function __xlua_load(code, name, env)
-  local f, err = load(code, name, 't', env)
+  local f, err
+  if env then f, err = load(code, name, 't', env) else f, err = load(code, name, 't') end
   if not f then error(err, 0) end
   return f
 end

@@ -70,6 +70,7 @@ public static class SceneAuthor
         Save(panel3D, "Prefab/Layer/Panel3DLayer");
 
         var background = UI("BackgroundLayer", null, 1080, 1920, typeof(SceneManager));
+        background.GetComponent<SceneManager>().target = UI("Scenes", background, 1080, 1920);
         Node("Audio", background, typeof(AudioSource), typeof(AudioPlayer));
         Node("Music", background, typeof(AudioSource), typeof(MusicPlayer));
         Save(background.gameObject, "Prefab/Layer/BackgroundLayer");
@@ -79,6 +80,7 @@ public static class SceneAuthor
         var toastPrefab = Save(toast.gameObject, "Prefab/Common/Toast");
 
         var foreground = UI("ForegroundLayer", null, 1080, 1920, typeof(PanelManager), typeof(ToastManager), typeof(LuaApp));
+        foreground.GetComponent<PanelManager>().target = UI("Panels", foreground, 1080, 1920);
         foreground.GetComponent<ToastManager>().prefab = toastPrefab;
         Save(foreground.gameObject, "Prefab/Layer/ForegroundLayer");
     }

@@ -14,11 +14,7 @@ public static class Program
     public static int Main(string[] args)
     {
         var root = ProjectRoot();
-        var level = args.Length > 0 ? Path.GetFullPath(args[0]) : Path.Combine(root, "level.json");
-        GameData.Load(JsonUtility.FromJson<GameData>(File.ReadAllText(level)));
-        SceneAuthor.AuthorAll(root);
-        new GameObject("Launcher").AddComponent<EditorLauncher>();
-        Player.Run(3);
+        Start(root, args.Length > 0 ? Path.GetFullPath(args[0]) : Path.Combine(root, "level.json"));
         Console.WriteLine(Describe());
         string line;
         while ((line = Console.ReadLine()) != null)
@@ -28,6 +24,15 @@ public static class Program
             Console.WriteLine(Execute(line.Trim()) ?? Describe());
         }
         return 0;
+    }
+
+    /// <summary>Loads the level, authors the assets below root and starts EditorLauncher as the engine would.</summary>
+    public static void Start(string root, string level)
+    {
+        GameData.Load(JsonUtility.FromJson<GameData>(File.ReadAllText(level)));
+        SceneAuthor.AuthorAll(root);
+        new GameObject("Launcher").AddComponent<EditorLauncher>();
+        Player.Run(3);
     }
 
     static string ProjectRoot()
@@ -80,7 +85,7 @@ public static class Program
             {
                 var cell = board.GetCell((x, y));
                 text.Append(cell.GetValue().ToString().PadLeft(3));
-                text.Append(cell.GetLayer() > 0 ? "*" : cell.selecting ? "<" : " ");
+                text.Append(cell.GetLayer() > 0 ? "*" : cell.selecting ? "<" : cell.hintObject.activeSelf ? "!" : " ");
             }
             text.AppendLine();
         }

@@ -49,8 +49,8 @@ public static class SceneAuthor
     {
         Directory.SetCurrentDirectory(projectRoot);
         var lua = Path.Combine(AppContext.BaseDirectory, Root, "Lua");
-        foreach (var file in Directory.GetFiles(lua))
-            Placeholders.Write(Path.Combine(projectRoot, Root, "Lua", Path.GetFileName(file)), File.ReadAllBytes(file));
+        Directory.CreateDirectory(Root + "Lua");
+        foreach (var file in Directory.GetFiles(lua)) File.Copy(file, Path.Combine(projectRoot, Root, "Lua", Path.GetFileName(file)), true);
         foreach (var sound in Sounds) Placeholders.Write(Root + "Audio/" + sound + "_audio.mp3", Placeholders.Mp3());
         Placeholders.Write(Root + "Texture/Game/ui_img_battle_002.png", Placeholders.Png(80, 80));
         Placeholders.Write(Root + "Texture/Game/ui_img_battle_003.png", Placeholders.Png(80, 80));

@@ -70,12 +70,6 @@ namespace UnityEngine.UI
             get => clicked ?? (clicked = new ButtonClickedEvent());
             set => clicked = value;
         }
-
-        /// <summary>A click as the event system delivers it: only when active, enabled and interactable.</summary>
-        public void Click()
-        {
-            if (isActiveAndEnabled && interactable) onClick.Invoke();
-        }
     }
 }
 

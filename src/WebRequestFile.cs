@@ -30,6 +30,8 @@ public class WebRequestFile
     {
         this.downloadCallBack = downloadCallBack;
         this.progressCallBack = progressCallBack;
+        // A retry starts without the error of the last check.
+        this.result = EUpgradeResult.Noupdate;
 
         //优先备份下载文件，如果没有下载文件则备份本地文件
         if (!this.DownloadFilesBackup(AssetBundleUtilities.PersistentVersionInfoPath))
@@ -198,6 +200,7 @@ public class WebRequestFile
                 filelogs += temp;
             }
             Debug.LogErrorFormat($"downloadFiles error! {filelogs}");
+            FinishDownload();
         }
     }
     #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.UI;
@@ -55,12 +56,14 @@ public static class SceneAuthor
         Placeholders.Write(Root + "Texture/Game/ui_img_battle_002.png", Placeholders.Png(80, 80));
         Placeholders.Write(Root + "Texture/Game/ui_img_battle_003.png", Placeholders.Png(80, 80));
         for (int i = 1; i < 100; i++) Placeholders.Write(Root + $"Texture/Game/ui_icon_battle_{i:000}.png", Placeholders.Png(64, 64));
+        Placeholders.Write(Root + "Texture/Mainland/number_atlas.png", Placeholders.Png(MapDigitWidths.Sum(), 32));
 
         var builderObject = new GameObject("Builder");
         builderObject.SetActive(false);
         builder = builderObject.transform;
         AuthorLayers();
         AuthorGame();
+        AuthorMap();
         UnityEngine.Object.DestroyImmediate(builderObject);
     }
 
@@ -161,6 +164,63 @@ public static class SceneAuthor
         bubble.gameObject.SetActive(false);
         UI("Shadow", model, 200, 40, typeof(Image));
         Save(scene.gameObject, "Prefab/Scene/GameScene");
+    }
+
+    /// <summary>Widths of the digits 0 to 9 in the map's number atlas.</summary>
+    public static readonly int[] MapDigitWidths = { 10, 8, 10, 10, 11, 10, 10, 9, 10, 10 };
+    /// <summary>Distance of the level tiles from the ring's centre, where the map camera stands.</summary>
+    public const float MapRadius = 10;
+
+    /// <summary>
+    /// The world map: the panel with its container, camera and block prefab; three terrains of nine
+    /// level tiles each on a ring of MapRadius, spanning one block's 44.8 degrees; three land models
+    /// and the arrow.
+    /// </summary>
+    static void AuthorMap()
+    {
+        var atlas = AssetDatabase.LoadAssetAtPath<Texture2D>(Root + "Texture/Mainland/number_atlas.png");
+        var materials = new[] { "wait", "played", "playing" }.Select(n => new Material((Shader)null) { name = n }).ToArray();
+        for (int t = 1; t <= 3; t++)
+        {
+            var terrain = Node("Terrain" + t, null, typeof(MainlandTerrain));
+            var mainlandTerrain = terrain.GetComponent<MainlandTerrain>();
+            mainlandTerrain.modelContainer = Node("Models", terrain.transform);
+            mainlandTerrain.levelContianer = Node("Levels", terrain.transform);
+            for (int i = 0; i < 9; i++)
+            {
+                var angle = i * 44.8f / 9 * Mathf.Deg2Rad;
+                var slot = Node("L" + i, mainlandTerrain.levelContianer.transform);
+                slot.transform.localPosition = new Vector3(i % 2 == 0 ? -0.5f : 0.5f, MapRadius * (float)Math.Cos(angle), MapRadius * (float)Math.Sin(angle));
+                var tile = Node("MainlandLevel", slot.transform, typeof(BoxCollider), typeof(MeshFilter), typeof(MeshRenderer), typeof(MainlandLevelLabel), typeof(MainlandLevel));
+                tile.GetComponent<BoxCollider>().size = new Vector3(0.8f, 0.8f, 0.8f);
+                var label = tile.GetComponent<MainlandLevelLabel>();
+                label.atlasData = MapDigitWidths;
+                label.atlasTexture = atlas;
+                label.scale = 0.01f;
+                var level = tile.GetComponent<MainlandLevel>();
+                level.waitTexture = materials[0];
+                level.playedTexture = materials[1];
+                level.playingTexture = materials[2];
+                level.label = label;
+                level.meshRenderer = tile.GetComponent<MeshRenderer>();
+            }
+            Save(terrain, "Model/Mainland/terrains/Terrain" + t);
+            Save(Node("Land" + t, null, typeof(MeshRenderer)), "Model/Mainland/models/Land" + t);
+        }
+        Save(Node("MainlandArrow", null, typeof(MeshRenderer)), "Model/Mainland/prefabs/MainlandArrow");
+
+        var block = Node("Block", null, typeof(MainlandBlock));
+        block.GetComponent<MainlandBlock>().defaultLand = Node("DefaultLand", block.transform, typeof(MeshRenderer));
+        var blockPrefab = Save(block, "Prefab/Mainland/Block");
+
+        var panel = Node("MainlandPanel3D", null, typeof(MainlandPanel3D));
+        var mainland = panel.GetComponent<MainlandPanel3D>();
+        mainland.container = Node("Container", panel.transform);
+        var camera = Node("Camera", panel.transform, typeof(Camera));
+        mainland.cameraTransform = camera.transform;
+        mainland.mainlandCamera = camera.GetComponent<Camera>();
+        mainland.prefab = blockPrefab;
+        Save(panel, "Prefab/Panel3D/MainlandPanel3D");
     }
 
     static Sprite AssetManagerSprite(int index)

@@ -8,9 +8,8 @@ using UnityEngine.UI;
 
 namespace DG.Tweening
 {
-    public enum LoopType { Restart, Yoyo, Incremental }
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
-    public enum Ease { Linear, OutQuad }
+    public enum LoopType { Restart, Yoyo }
+    public enum RotateMode { Fast }
 
     public delegate void TweenCallback();
 
@@ -60,7 +59,6 @@ namespace DG.Tweening
         readonly Action<float, object> setter;
         readonly float duration;
         object start;
-        internal Ease ease = Ease.OutQuad;
 
         /// <summary>setter(p, start) applies progress p in [0, 1] from the start value read by getter.</summary>
         internal Tweener(object target, float duration, Func<float, object> getter, Action<float, object> setter)
@@ -81,7 +79,8 @@ namespace DG.Tweening
             bool ended = t >= duration * loops;
             if (ended) local = 1;
             bool backwards = loopType == LoopType.Yoyo && loop % 2 == 1;
-            float p = ease == Ease.OutQuad ? local * (2 - local) : local;
+            // DOTween's default ease, OutQuad.
+            float p = local * (2 - local);
             setter(backwards ? 1 - p : p, start);
             return ended;
         }
@@ -140,7 +139,6 @@ namespace DG.Tweening
             {
                 tweens.Clear();
                 var go = new GameObject("[DOTween]");
-                UnityEngine.Object.DontDestroyOnLoad(go);
                 runner = go.AddComponent<DOTweenComponent>();
             }
             tweens.Add(tween);
@@ -180,7 +178,6 @@ namespace DG.Tweening
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween { t.loops = Math.Max(1, loops); t.loopType = loopType; return t; }
-        public static T SetEase<T>(this T t, Ease ease) where T : Tweener { t.ease = ease; return t; }
     }
 
     public static class ShortcutExtensions

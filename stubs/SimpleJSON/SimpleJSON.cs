@@ -15,8 +15,6 @@ namespace SimpleJSON
         public virtual IEnumerable<JSONNode> Values => Enumerable.Empty<JSONNode>();
         public virtual JSONObject AsObject => this as JSONObject;
         public virtual JSONArray AsArray => this as JSONArray;
-        public int AsInt => int.TryParse(Value, out var v) ? v : 0;
-        public bool AsBool => bool.TryParse(Value, out var v) && v;
 
         public virtual void Add(string key, JSONNode item) { }
         public virtual void Add(JSONNode item) => Add(null, item);
@@ -71,7 +69,6 @@ namespace SimpleJSON
 
         public override int Count => items.Count;
         public override IEnumerable<JSONNode> Values => items.Select(p => p.Value);
-        public IEnumerable<string> Keys => items.Select(p => p.Key);
 
         public override void Add(string key, JSONNode item)
         {

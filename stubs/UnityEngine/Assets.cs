@@ -39,9 +39,6 @@ namespace UnityEngine
 
     public sealed class AudioClip : Object
     {
-        public float length { get; internal set; }
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, length = (float)lengthSamples / frequency };
     }
 
     public class TextAsset : Object
@@ -53,10 +50,7 @@ namespace UnityEngine
         public byte[] bytes => data;
     }
 
-    public class Shader : Object
-    {
-        public static Shader Find(string name) => new Shader { name = name };
-    }
+    public class Shader : Object { }
 
     public class Material : Object
     {
@@ -154,12 +148,6 @@ namespace UnityEngine
 
         internal static void UnloadAll() => loaded.Clear();
 
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            loaded.Remove(this);
-            destroyed = true;
-        }
-
         Object Find(string assetName, Type type) =>
             assets.FirstOrDefault(a => (string.Equals(a.name, Path.GetFileNameWithoutExtension(assetName), StringComparison.OrdinalIgnoreCase)
                 || string.Equals(a.name, assetName, StringComparison.OrdinalIgnoreCase)) && (type == null || type.IsInstanceOfType(a)));
@@ -169,7 +157,6 @@ namespace UnityEngine
         public Object LoadAsset(string assetName, Type type) => Find(assetName, type);
         public T LoadAsset<T>(string assetName) where T : Object => Find(assetName, typeof(T)) as T;
         public T[] LoadAllAssets<T>() where T : Object => assets.OfType<T>().ToArray();
-        public string[] GetAllAssetNames() => assets.Select(a => a.name).ToArray();
     }
 
     /// <summary>Saved prefabs and files loaded as assets, by path below the project root.</summary>

@@ -8,8 +8,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60;
-        public float nearClipPlane = 0.3f;
-        public static Camera main => Object.FindObjectOfType<Camera>();
 
         float TanHalf => (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);
         float Aspect => (float)Screen.width / Screen.height;
@@ -110,8 +108,6 @@ namespace UnityEngine
         Mesh shared;
         [NonSerialized] bool instanced;
 
-        public Mesh sharedMesh { get => shared; set { shared = value; instanced = false; } }
-
         /// <summary>The first access makes this filter's own copy of the shared mesh, as Unity does.</summary>
         public Mesh mesh
         {
@@ -128,7 +124,6 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1;
-        public bool loop { get; set; }
         public bool isPlaying { get; private set; }
         /// <summary>Every one-shot played, with its volume.</summary>
         public List<(AudioClip clip, float volume)> oneShots { get; private set; } = new List<(AudioClip, float)>();

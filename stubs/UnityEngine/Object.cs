@@ -19,7 +19,6 @@ namespace UnityEngine
         internal bool destroyed;
 
         public virtual string name { get => objectName; set => objectName = value; }
-        public int GetInstanceID() => id;
 
         static bool IsNull(Object o) => o is null || o.destroyed;
         public static bool operator ==(Object a, Object b) => IsNull(a) ? IsNull(b) : !IsNull(b) && ReferenceEquals(a, b);
@@ -87,10 +86,6 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
 
-        public static void DontDestroyOnLoad(Object target) { }
-
-        public static T FindObjectOfType<T>() where T : Object =>
-            Scene.AllObjects().SelectMany(g => g.components).OfType<T>().FirstOrDefault(c => c is Component comp && comp.gameObject.activeInHierarchy);
     }
 
     public sealed class GameObject : Object
@@ -193,8 +188,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public bool CompareTag(string tag) => false;
     }
 
     public class Component : Object
@@ -266,8 +259,6 @@ namespace UnityEngine
         {
             foreach (var co in coroutines.ToArray()) co.Stop();
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     /// <summary>

@@ -80,7 +80,7 @@ namespace UnityEngine
                 else if ((!active || !b.enabled) && b.enabledCalled)
                 {
                     b.enabledCalled = false;
-                    b.StopAllCoroutines();
+                    if (!active) b.StopAllCoroutines();
                     Call(b, "OnDisable");
                 }
             }
@@ -231,10 +231,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime => deltaTime;
-        public static int frameCount => Scene.frame;
-        public static float timeScale { get; set; } = 1;
-        public static float realtimeSinceStartup => time;
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -250,7 +246,6 @@ namespace UnityEngine
 
         public static void Log(object message) => Write(LogType.Log, message);
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-        public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
@@ -383,18 +378,6 @@ namespace UnityEngine
         {
             var end = Time.time + seconds - deltaTime / 2;
             do Frame(deltaTime); while (Time.time < end);
-        }
-
-        /// <summary>Runs frames until condition holds; false when maxSeconds of game time pass first.</summary>
-        public static bool RunUntil(Func<bool> condition, float maxSeconds = 10, float deltaTime = 1 / 60f)
-        {
-            var end = Time.time + maxSeconds;
-            while (!condition())
-            {
-                if (Time.time >= end) return false;
-                Frame(deltaTime);
-            }
-            return true;
         }
 
         /// <summary>Destroys every scene object and clears time, logs, assets and recorded calls.</summary>

@@ -11,7 +11,6 @@ namespace UnityEngine.Events
         readonly List<Action> listeners = new List<Action>();
         public void AddListener(Action call) => listeners.Add(call);
         public void RemoveListener(Action call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke()
         {
             foreach (var call in listeners.ToArray()) call();
@@ -31,11 +30,6 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite { get; set; }
-    }
-
-    public class RawImage : Graphic
-    {
-        public Texture texture { get; set; }
     }
 
     public class Text : Graphic
@@ -63,7 +57,6 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
 
         [NonSerialized] ButtonClickedEvent clicked = new ButtonClickedEvent();
-        public bool interactable { get; set; } = true;
 
         public ButtonClickedEvent onClick
         {
@@ -75,10 +68,7 @@ namespace UnityEngine.UI
 
 namespace UnityEngine.EventSystems
 {
-    public class EventSystem : Behaviour
-    {
-        public static EventSystem current { get; set; }
-    }
+    public class EventSystem : Behaviour { }
 
     public class BaseEventData
     {
@@ -89,9 +79,6 @@ namespace UnityEngine.EventSystems
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public int pointerId { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -108,6 +95,5 @@ namespace UnityEngine.U2D
     {
         public List<Sprite> sprites = new List<Sprite>();
         public Sprite GetSprite(string name) => sprites.Find(s => s.name == name);
-        public int spriteCount => sprites.Count;
     }
 }

@@ -107,6 +107,7 @@ CS.SdkManager.listener = function(message) received = message end
         Script("behaviour/quiet", "local x = 1");
         Behaviour<LuaBehaviour>("quiet", out _);
         Player.Frame();
+        Assert.Empty(Player.errors);
         Script("behaviour/broken", "function (");
         Behaviour<LuaBehaviour>("broken", out _);
         Assert.Contains(Player.errors, e => e.Contains("broken"));

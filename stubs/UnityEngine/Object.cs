@@ -14,7 +14,7 @@ namespace UnityEngine
     public class Object
     {
         static int nextId;
-        readonly int id = ++nextId;
+        int id = ++nextId;
         string objectName = "";
         internal bool destroyed;
 
@@ -67,7 +67,7 @@ namespace UnityEngine
         internal virtual Object CloneAsset()
         {
             var copy = (Object)MemberwiseClone();
-            copy.GetType().GetField("id", BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(copy, ++nextId);
+            copy.id = ++nextId;
             return copy;
         }
 

@@ -215,7 +215,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool isEnabled = true;
+        internal bool isEnabled = true;
         public bool enabled
         {
             get => isEnabled;
@@ -324,6 +324,7 @@ namespace UnityEngine
 
         static void CopySerialized(Component from, Component to, Dictionary<Object, Object> map)
         {
+            ((Behaviour)to).isEnabled = ((Behaviour)from).isEnabled;
             foreach (var f in AllFields(from.GetType(), typeof(MonoBehaviour)))
             {
                 if (!IsSerialized(f)) continue;

@@ -158,7 +158,7 @@ public static class SceneAuthor
         var model = UI("Model", scene, 300, 300, typeof(UISprite), typeof(GameModel));
         var sprites = model.GetComponent<UISprite>();
         sprites.sprites = new Sprite[4];
-        for (int i = 0; i < 4; i++) sprites.sprites[i] = AssetManagerSprite(i + 1);
+        for (int i = 0; i < 4; i++) sprites.sprites[i] = IconSprite(i + 1);
         var bubble = Add<Image>("Bubble", model, 200, 100);
         Add<Image>("Word", bubble.transform, 200, 100);
         bubble.gameObject.SetActive(false);
@@ -223,7 +223,7 @@ public static class SceneAuthor
         Save(panel, "Prefab/Panel3D/MainlandPanel3D");
     }
 
-    static Sprite AssetManagerSprite(int index)
+    static Sprite IconSprite(int index)
     {
         var texture = AssetDatabase.LoadAssetAtPath<Texture2D>(Root + $"Texture/Game/ui_icon_battle_{index:000}.png");
         return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));

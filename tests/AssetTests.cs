@@ -25,8 +25,7 @@ public class AssetTests
 
     static void SaveExtraPrefabs()
     {
-        var builder = new GameObject("Builder");
-        builder.SetActive(false);
+        var builder = World.Holder("Builder");
         foreach (var path in new[] { "Prefab/Panel/ShopPanel", "Prefab/Confirm/QuitConfirm", "Prefab/Panel3D/MapPanel3D" })
         {
             var go = new GameObject(Path.GetFileName(path));

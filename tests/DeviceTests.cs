@@ -72,12 +72,11 @@ public class DeviceTests
     {
         World.Reset();
         Player.SetScreen(1000, 2000, new Rect(0, 100, 1000, 1800));
-        var holder = new GameObject("Holder");
-        holder.SetActive(false);
+        var holder = World.Holder();
         var rect = SceneAuthor.UI("Safe", holder.transform, 100, 100, typeof(SafeArea));
         var both = SceneAuthor.UI("Both", holder.transform, 100, 100, typeof(SafeArea));
         both.GetComponent<SafeArea>().ignoreX = false;
-        holder.SetActive(true);
+        holder.gameObject.SetActive(true);
         Assert.Equal(new Vector2(0, 0.05f), rect.anchorMin);
         Assert.Equal(new Vector2(1, 0.95f), rect.anchorMax);
 
@@ -117,8 +116,7 @@ public class DeviceTests
     public void GameParticleScalesWidthsCapsAndSmoke()
     {
         World.Reset();
-        var holder = new GameObject("Holder");
-        holder.SetActive(false);
+        var holder = World.Holder();
         var effect = SceneAuthor.Node("Effect", holder.transform, typeof(GameParticle));
         var systems = new[] { "glow_01_add", "smoke", "last" }.Select(n => SceneAuthor.Node(n, effect.transform, typeof(ParticleSystem)).GetComponent<ParticleSystem>()).ToArray();
         foreach (var p in systems)
@@ -129,7 +127,7 @@ public class DeviceTests
             main.maxParticles = 101;
             main.startColor = new Color(1, 1, 1, 0.8f);
         }
-        holder.SetActive(true);
+        holder.gameObject.SetActive(true);
 
         effect.GetComponent<GameParticle>().SetParticleCount(0.5f);
         Assert.Equal(new Vector3(1, 3, 0), systems[0].shape.scale);

@@ -49,8 +49,7 @@ public class HotUpdateTests : IDisposable
 
     static UpdateLauncher Launcher()
     {
-        var holder = new GameObject("Holder");
-        holder.SetActive(false);
+        var holder = World.Holder();
         var launcher = SceneAuthor.Node("UpdateLauncher", holder.transform, typeof(UpdateLauncher)).GetComponent<UpdateLauncher>();
         launcher.phraseText = SceneAuthor.Add<Text>("Phrase", launcher.transform);
         launcher.progressBar = SceneAuthor.UI("Bar", launcher.transform, 0, 76);

@@ -30,8 +30,7 @@ public class LuaTests
     /// <summary>A behaviour built under an inactive parent, so that its script runs when it is activated.</summary>
     static T Behaviour<T>(string luaPath, out GameObject target) where T : MonoBehaviour
     {
-        var holder = new GameObject("Holder");
-        holder.SetActive(false);
+        var holder = World.Holder();
         var go = new GameObject("Probe");
         go.transform.SetParent(holder.transform, false);
         var behaviour = go.AddComponent<T>();

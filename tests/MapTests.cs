@@ -120,12 +120,11 @@ public class MapTests
     public void ALabelBuildsOneCentredQuadPerDigitFromTheAtlas()
     {
         World.Reset();
-        var holder = new GameObject("Holder");
-        holder.SetActive(false);
+        var holder = World.Holder();
         var label = SceneAuthor.Node("Label", holder.transform, typeof(MeshFilter), typeof(MainlandLevelLabel)).GetComponent<MainlandLevelLabel>();
         label.atlasData = SceneAuthor.MapDigitWidths;
         label.atlasTexture = AssetDatabase.LoadAssetAtPath<Texture2D>(SceneAuthor.Root + "Texture/Mainland/number_atlas.png");
-        holder.SetActive(true);
+        holder.gameObject.SetActive(true);
         var mesh = label.GetComponent<MeshFilter>().mesh;
 
         label.Show(9);

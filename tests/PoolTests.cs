@@ -17,8 +17,7 @@ public class PoolTests
         Assert.Equal("Prefab/Effects/Fly_Effect", data.resourcePath);
         Assert.Same(parent, fly.transform.parent);
         Assert.Equal(new Vector3(1, 2, 0), fly.transform.localPosition);
-        var builder = new GameObject("Builder");
-        builder.SetActive(false);
+        var builder = World.Holder("Builder");
         SceneAuthor.Save(SceneAuthor.Node("Arrow", builder.transform), "Model/Mainland/prefabs/Arrow");
         var arrow = pool.GetPrefabToMainland("prefabs/Arrow", Vector3.zero, Vector3.zero, parent);
         Assert.Equal("Model/Mainland/prefabs/Arrow", arrow.GetComponent<GameObjectPoolData>().resourcePath);

@@ -6,19 +6,18 @@ using Xunit;
 
 public class UiTests
 {
-    static GameObject builder;
+    static Transform builder;
 
     static GameObject Prefab(string path, params Type[] components)
     {
-        if (!builder) { builder = new GameObject("Builder"); builder.SetActive(false); }
+        if (!builder) builder = World.Holder("Builder");
         var go = SceneAuthor.UI(System.IO.Path.GetFileName(path), builder.transform, 100, 100, components).gameObject;
         return SceneAuthor.Save(go, path);
     }
 
     static T Button<T>(string name, Action<T> set = null) where T : Component
     {
-        var holder = new GameObject("Holder");
-        holder.SetActive(false);
+        var holder = World.Holder();
         var button = SceneAuthor.UI(name, holder.transform, 100, 40, typeof(Button), typeof(T)).GetComponent<T>();
         set?.Invoke(button);
         button.transform.SetParent(null, false);
@@ -174,8 +173,7 @@ public class UiTests
 
     static void AssetStoreSave(GameObject root, string path)
     {
-        var holder = new GameObject("Holder");
-        holder.SetActive(false);
+        var holder = World.Holder();
         root.transform.SetParent(holder.transform, false);
         root.SetActive(true);
         SceneAuthor.Save(root, path);

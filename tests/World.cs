@@ -27,6 +27,14 @@ static class World
         SceneAuthor.AuthorAll(Root);
     }
 
+    /// <summary>An inactive parent: what is built under it runs no lifecycle until it is moved out.</summary>
+    public static Transform Holder(string name = "Holder")
+    {
+        var holder = new GameObject(name);
+        holder.SetActive(false);
+        return holder.transform;
+    }
+
     public static object GetStatic(Type type, string name) =>
         type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
 

@@ -96,8 +96,8 @@ public class RandomFlipPlay : MonoBehaviour
             // 假如大于两个，则能执行消除、
             if (cellIndexList.Count >= 2)
             {
-                // Routes runs only once two cells are filled, so a batch that fills fewer skips
-                // it.
+                // Routes runs once both cells of the batch are filled; with fewer than two empty
+                // cells the batch fills none.
                 board.Routes();
                 break;
             }
@@ -132,15 +132,16 @@ public class RandomFlipPlay : MonoBehaviour
         emptyCellList.Clear();
         for (int i = 0; i < boardCells.Count; i++)
         {
-            if (boardCells[i].empty)
+            // Cells this batch has already picked still count, so the halves stay the same.
+            if (boardCells[i].empty || cellIndexList.Contains(boardCells[i].index))
             {
                 sum++;
                 list.Add(boardCells[i].index);
                 emptyCellList.Add(boardCells[i]);
             }
         }
-        // Halves round down. Example: 5 empty cells give indices 0–1 for the first half and 2–3
-        // for the second, so the fifth is never chosen. Fewer than 2 empty cells give an empty
+        // Halves round down. Example: 5 cells give indices 0–1 for the first half and 2–3
+        // for the second, so the fifth is never chosen. Fewer than 2 cells give an empty
         // array.
         int[] arr = new int[sum / 2];
 

@@ -11,18 +11,19 @@ public class GameFlowTests
         var game = World.Start(World.Level(World.Stage(4, 2, "6,2", "0,1,2,3,4,5,6,7", flips: 1)));
         World.Arrange(game.board,
             new[] { 0, 0, 0, 0, 0, 0 },
-            new[] { 0, 2, 0, 0, 2, 0 },
-            new[] { 0, 0, 0, 0, 0, 0 },
+            new[] { 0, 2, 3, 3, 2, 0 },
+            new[] { 0, 4, 0, 0, 4, 0 },
             new[] { 0, 0, 0, 0, 0, 0 });
 
         Player.Run(25);
-        Assert.Equal(2, game.board.remain);
+        Assert.Equal(6, game.board.remain);
         Player.Run(3);
-        Assert.Equal(2, game.board.cells.Count(c => c.GetValue() == 6));
-        Assert.All(game.board.cells.Where(c => c.GetValue() == 6), c => Assert.Contains(c, game.board.GetNotBoarderCells()));
-        Assert.Equal(4, game.board.remain);
+        Assert.Equal(6, game.board.GetCell((2, 2)).GetValue());
+        Assert.Equal(6, game.board.GetCell((3, 2)).GetValue());
+        Assert.NotNull(game.board.TryRoute((2, 2), (3, 2)));
+        Assert.Equal(8, game.board.remain);
         Player.Run(30);
-        Assert.Equal(4, game.board.remain);
+        Assert.Equal(8, game.board.remain);
     }
 
     [Fact]

@@ -30,8 +30,9 @@ public class WebRequestFile
     {
         this.downloadCallBack = downloadCallBack;
         this.progressCallBack = progressCallBack;
-        // A retry starts without the error of the last check.
+        // A retry starts without the error and the server data of the last check.
         this.result = EUpgradeResult.Noupdate;
+        this.configData = null;
 
         //优先备份下载文件，如果没有下载文件则备份本地文件
         if (!this.DownloadFilesBackup(AssetBundleUtilities.PersistentVersionInfoPath))

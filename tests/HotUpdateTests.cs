@@ -182,5 +182,20 @@ public class HotUpdateTests : IDisposable
         Assert.False(File.Exists(AssetBundleUtilities.PersistentVersionInfoPath));
         Assert.False(File.Exists(Path.Combine(AssetBundleUtilities.DataPath, "escape.unity3d")));
         Assert.Null(GameObject.Find("ForegroundLayer"));
+
+        // With the file on the CDN, a retry launches with it; an escaping name fails again.
+        File.WriteAllLines(Path.Combine(cdn, "Android", bad + ".unity3d"), new[] { SceneAuthor.Root + "Prefab/Effects/HitEffect.prefab" });
+        launcher.updateButton.onClick.Invoke();
+        Player.Run(2);
+        if (bad == "../escape")
+        {
+            Assert.True(launcher.updateButton.gameObject.activeSelf);
+            Assert.False(File.Exists(Path.Combine(AssetBundleUtilities.DataPath, "escape.unity3d")));
+            return;
+        }
+        Assert.False(launcher);
+        Assert.Equal("1.1.0", AssetManager.GetBundleAsset(bad).version);
+        Assert.NotNull(GameObject.Find("ForegroundLayer"));
+        Assert.Contains("\"result\":1", Events.Last());
     }
 }

@@ -128,8 +128,12 @@ public class BundleAssetGetter : AssetGetter
             }
 
             // The name has no dash, so the bundle's type equals bundleName, which is what
-            // AssetManager.GetBundle(bundleName, name) looks up.
-            BundleAsset.Load(bundleName, "1.0.0", loader.assetBundle);
+            // AssetManager.GetBundle(bundleName, name) looks up. A bundle that is not found is not
+            // registered, and the queued requests get null.
+            if (loader.assetBundle != null)
+            {
+                BundleAsset.Load(bundleName, "1.0.0", loader.assetBundle);
+            }
 
             foreach (LoadCallBackParams temp_loadCallBack in loadCallBack[bundleName])
             {
@@ -137,17 +141,16 @@ public class BundleAssetGetter : AssetGetter
 
                 if (temp_loadCallBack.callback != null)
                 {
-                    temp_loadCallBack.callback(bundle.LoadAsset<GameObject>(temp_loadCallBack.name));
+                    temp_loadCallBack.callback(bundle == null ? null : bundle.LoadAsset<GameObject>(temp_loadCallBack.name));
                 }
             }
-            loadCallBack[bundleName].Clear();
         }
-
-        // Runs after the queued callbacks and also when the path is empty, so the first caller's
-        // callback gets a further call with null.
-        if (callBack!=null)
+        // When the path is empty the first caller gets null.
+        else if (callBack!=null)
         {
             callBack(null);
-        }            
+        }
+        // A later request for a bundle that was not found starts a new load.
+        loadCallBack.Remove(bundleName);
     }
 }

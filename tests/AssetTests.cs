@@ -116,8 +116,16 @@ public class AssetTests
         Assert.Empty(got);
         Player.Run(0.1f);
 
-        Assert.Equal(new[] { "first:HitEffect", "second:XianJieEffect", "first:null" }, got);
+        Assert.Equal(new[] { "first:HitEffect", "second:XianJieEffect" }, got);
         AssetManager.GetPrefab("terrain", "XianJieEffect", p => got.Add("third:" + p.name));
         Assert.Equal("third:XianJieEffect", got.Last());
+
+        // A bundle not found gives null, and a request after it is written loads it.
+        AssetManager.GetPrefab("later", "HitEffect", p => got.Add("missing:" + (p ? p.name : "null")));
+        Player.Run(0.1f);
+        WriteBundle("later", Prefabs("Prefab/Effects/HitEffect"));
+        AssetManager.GetPrefab("later", "HitEffect", p => got.Add("found:" + (p ? p.name : "null")));
+        Player.Run(0.1f);
+        Assert.Equal(new[] { "missing:null", "found:HitEffect" }, got.Skip(3));
     }
 }

@@ -64,7 +64,7 @@ public class GravityMoveManager
         // right, and indices below 4 * 8 = 32 up.
         List<GameCell> re = new List<GameCell>();
 
-        // Sorts the caller's list in place by index, and SortList keeps this order for Up.
+        // Sorts the caller's list in place by index.
         allCells.Sort((a, b) => a.index.CompareTo(b.index));
 
 
@@ -427,13 +427,13 @@ public class GravityMoveManager
         //将cell排序，重力方向小的在最前面
         void SortList(ref List<GameCell> cellList, Orientation orientation)
         {
-            // For Left and Right, entries that are null or destroyed are dropped.
+            // Entries that are null or destroyed are dropped.
             List<GameCell> sortCellList = new List<GameCell>();
             switch (orientation)
             {
-                // Up keeps the incoming order, which starts as ascending index from GetZoneCells.
+                // Up takes the top row first, whatever order an earlier step left.
                 case Orientation.Up:
-
+                    cellList = cellList.Where(c => c).OrderBy(c => c.index).ToList();
                     return;
                 case Orientation.Right:
 
@@ -452,8 +452,8 @@ public class GravityMoveManager
                     }
                     break;
                 case Orientation.Down:
-                    // Reverses whatever order the list has and does not re-sort by index.
-                    cellList.Reverse();
+                    // Down takes the bottom row first, whatever order an earlier step left.
+                    cellList = cellList.Where(c => c).OrderByDescending(c => c.index).ToList();
                     return;
                 case Orientation.Left:
 

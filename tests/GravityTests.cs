@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -35,5 +36,29 @@ public class GravityTests
         Assert.Equal(99, board.GetCell((3, 4)).GetValue());
         Assert.Equal(6, board.remain);
         Assert.All(board.routers.Values, r => Assert.Equal(board.GetCell(r.from).GetValue(), board.GetCell(r.to).GetValue()));
+    }
+
+    [Theory]
+    [InlineData("3", "5,7,5,0", 0.1f, "0,5,7,5")]
+    [InlineData("1", "0,5,7,5", 0.1f, "5,7,5,0")]
+    [InlineData("4,1", "0,5,7,5", 0.2f, "5,7,5,0")]
+    public void EachStepMovesEveryTileOfAColumnOneCell(string gravity, string column, float seconds, string expected)
+    {
+        var game = World.Start(World.Level(World.Stage(4, 4, "1,5,7", "0,1,2,3,4,5,6,7,8,9,10,11,12,13,14,15", gravity: gravity)));
+        var board = game.board;
+        var values = column.Split(',').Select(int.Parse).ToArray();
+        World.Arrange(board,
+            new[] { 0, 0, 0, 0, 0, 0 },
+            new[] { 0, values[0], 0, 0, 0, 0 },
+            new[] { 0, values[1], 0, 1, 1, 0 },
+            new[] { 0, values[2], 0, 0, 0, 0 },
+            new[] { 0, values[3], 0, 0, 0, 0 },
+            new[] { 0, 0, 0, 0, 0, 0 });
+
+        World.Press(board, 3, 2);
+        World.Press(board, 4, 2);
+        Player.Run(seconds);
+
+        Assert.Equal(expected, string.Join(",", Enumerable.Range(1, 4).Select(y => board.GetCell((1, y)).GetValue())));
     }
 }

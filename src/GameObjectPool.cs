@@ -111,9 +111,9 @@ public class GameObjectPool
 				obj.transform.localPosition = position;
 				obj.transform.localEulerAngles = rotation;
 				obj.SetActive(true);
+				objs.RemoveAt(objs.Count - 1);
 
 				callBack(obj);
-				objs.RemoveAt(objs.Count - 1);
 			}
 		}
 

@@ -24,6 +24,14 @@ public class PoolTests
         GameObject loaded = null;
         pool.GetPrefab("character", "Model/Character/Character", Vector3.zero, Vector3.zero, parent, g => loaded = g);
         Assert.NotNull(loaded.GetComponent<Animator>());
+        // A callback that releases another instance of the path leaves that one pooled.
+        GameObject second = null, reused = null;
+        pool.GetPrefab("character", "Model/Character/Character", Vector3.zero, Vector3.zero, parent, g => second = g);
+        pool.ReleaseObject(loaded);
+        pool.GetPrefab("character", "Model/Character/Character", Vector3.zero, Vector3.zero, parent, g => { reused = g; pool.ReleaseObject(second); });
+        Assert.Same(loaded, reused);
+        pool.GetPrefab("character", "Model/Character/Character", Vector3.zero, Vector3.zero, parent, g => reused = g);
+        Assert.Same(second, reused);
 
         pool.ReleaseObject(fly);
         Assert.False(fly.activeSelf);

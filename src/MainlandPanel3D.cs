@@ -435,7 +435,7 @@ public class MainlandPanel3D : MonoBehaviour
     /// </summary>
     public void LocateTargetLevel()
     {
-        // Index of the first level whose state is 0, or 0 when none is found.
+        // Index of the first level whose state is 0, or the last level when none is found.
         int index = FindMaxLimitLevel(true);
 
         //正常第一步定位大陆
@@ -531,8 +531,9 @@ public class MainlandPanel3D : MonoBehaviour
     //找到大陆解锁最大值
     int FindMaxLimitLevel(bool isFirst = false)
     {
-        // Also updates maxUnlockLevel, which UncacheBlockByCenter passes to Show.
-        maxUnlockLevel = 0;
+        // Also updates maxUnlockLevel, which UncacheBlockByCenter passes to Show. With every level
+        // unlocked it is the one after the last.
+        maxUnlockLevel = capacity + 1;
         for (int i = 1; i <= capacity; i++)
         {
             var level = MainlandData.GetLevelState(i);

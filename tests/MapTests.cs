@@ -60,6 +60,12 @@ public class MapTests
         Assert.InRange(panel.cameraTransform.localEulerAngles.x, target - 2, target - 0.1f);
         Player.Run(2);
         Assert.Equal(target, panel.cameraTransform.localEulerAngles.x, 1);
+
+        // With every level unlocked, the map locates the last one.
+        panel = Open(28);
+        Assert.Equal(26 / 9f * 44.8f - 2, Angle(panel), 2);
+        Assert.Equal(new[] { 27 }, panel.GetComponentsInChildren<Transform>().Where(t => t.name == "MainlandArrow(Clone)")
+            .Select(t => t.parent.GetComponent<MainlandLevel>().level));
     }
 
     [Fact]

@@ -22,6 +22,16 @@ public class GameRouterLine : MonoBehaviour {
     }
 
     /// <summary>
+    /// A line destroyed before its countdown ends, as GameRouterContainer does on enable, takes its
+    /// hit effects with it.
+    /// </summary>
+    void OnDestroy() {
+        for (int i = 0; i < effectPrefabs.Count; i++) {
+            Destroy(effectPrefabs[i]);
+        }
+    }
+
+    /// <summary>
     /// A router with n points gives n - 1 segments. Hits go on both endpoints and XianJie on each
     /// inner joint. With only two points, the i == 0 branch handles both ends.
     /// </summary>

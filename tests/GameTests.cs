@@ -58,6 +58,9 @@ public class GameTests
         // combo is 1 before a first match, so the label ("combo - 2") shows from the second quick one.
         World.Press(board, 3, 1);
         World.Press(board, 4, 1);
+        // Enabling the container again clears a line whose countdown stopped, and its hit effects.
+        game.routerContainer.gameObject.SetActive(false);
+        game.routerContainer.gameObject.SetActive(true);
         Assert.Equal("600", game.scoreText.text);
         Assert.True(Scene.Find("Combo").gameObject.activeSelf);
         Assert.Equal("1", Scene.Find("Combo/Num").GetComponent<Text>().text);
@@ -71,6 +74,7 @@ public class GameTests
         Assert.Equal("cool_audio", sounds.Last(s => s.clip.name != "gameroute_audio").clip.name);
 
         Player.Run(3.5f);
+        Assert.DoesNotContain(Scene.GetComponentsInChildren<Transform>(true), t => t.name == "HitEffect(Clone)");
         World.Press(board, 4, 2);
         World.Press(board, 4, 3);
         Assert.Equal("1600", game.scoreText.text);

@@ -467,8 +467,8 @@ public class GameBoard : MonoBehaviour
 
     private int GetRandomNumber(int[] arry)
     {
-        System.Random ran = new System.Random();
-        int number = ran.Next(arry.Length);
+        // The shared generator: new ones made within one clock tick would repeat the same pick.
+        int number = GameUtil.Random.Next(arry.Length);
         return arry[number];
     }
 

@@ -51,6 +51,7 @@ public class DownloadFiles : CustomYieldInstruction {
 			app.StopCoroutine (_downloadFilesCoroutine);
 		}
 		_downloadFilesCoroutine = null;
+		Screen.sleepTimeout = SleepTimeout.SystemSetting;
 	}
 
 	IEnumerator DownloadFilesCoroutine (DownloadFilesInfo downloadFilesInfo) {
@@ -86,6 +87,7 @@ public class DownloadFiles : CustomYieldInstruction {
 				Debug.LogFormat ("Error while download files:{0} ResponseCode:{1}", fileUrl, request.responseCode);
 				result = EUpgradeResult.DownloadFileError;
 			}
+			request.Dispose ();
 		}
 		yield return null;
 		//修改本地配置

@@ -72,6 +72,7 @@ public class WebRequestFile
             result = EUpgradeResult.DownloadFileError;
             Debug.LogFormat("Error while download files:{0} ResponseCode:{1}", fileUrl, request.responseCode);
         }
+        request.Dispose();
 
         if (result == EUpgradeResult.Noupdate)
         {
@@ -253,10 +254,16 @@ public class WebRequestFile
             result = EUpgradeResult.DownloadFileError;
             Debug.LogFormat("Error while download files:{0} ResponseCode:{1}", fileUrl, request.responseCode);
         }
+        request.Dispose();
 
+        // The version download may have ended first and be waiting on this backup.
         if (result == EUpgradeResult.Noupdate)
         {
             this.CheckVersion();
+        }
+        else
+        {
+            FinishDownload();
         }
     }
 

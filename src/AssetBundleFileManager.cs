@@ -63,6 +63,11 @@ public class AssetBundleFileManager
         try
         {
             var filePath = Path.Combine(AssetBundleUtilities.DownloadPath, fileName);
+            if (!IsInsideDirectory(AssetBundleUtilities.DownloadPath, filePath))
+            {
+                Debug.LogFormat("Error while write patch file:{0}", fileName);
+                return false;
+            }
             var dirPath = Path.GetDirectoryName(filePath);
             if (FileIsExists(dirPath))
             {

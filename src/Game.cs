@@ -369,9 +369,10 @@ public class Game : MonoBehaviour
 
     void WaitBoom(GameRouter router)
     {
-        // Clicking both cells through OnCell scores them like a normal match. This assumes nothing
-        // is selected, because OnCell with a selected target would pair the target with the first
+        // Clicking both cells through OnCell scores them like a normal match. The selection is
+        // cleared first, because OnCell with a selected target would pair the target with the first
         // cell.
+        SelectOff();
         OnCell(board.GetCell(router.from));
         OnCell(board.GetCell(router.to));
         board.Routes();

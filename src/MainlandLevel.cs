@@ -76,7 +76,8 @@ public class MainlandLevel : MonoBehaviour
             {
                 if (MainlandData.GetLevelState(level) != currentState)
                 {
-                    meshRenderer.material = GetTexture(MainlandData.GetLevelState(level));
+                    currentState = MainlandData.GetLevelState(level);
+                    meshRenderer.material = GetTexture(currentState);
                 }
                 return;
             }

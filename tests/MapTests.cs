@@ -36,6 +36,8 @@ public class MapTests
     static MainlandBlock Block(MainlandPanel3D panel, int i) => panel.container.transform.GetChild(i).GetComponent<MainlandBlock>();
     static float Angle(MainlandPanel3D panel) => World.Get<float>(panel, "currentAngles");
     static int CenterLevel(MainlandPanel3D panel) => Block(panel, World.Get<int>(panel, "centerIndex")).level;
+    static int[] ArrowLevels(MainlandPanel3D panel) => panel.GetComponentsInChildren<Transform>().Where(t => t.name == "MainlandArrow(Clone)")
+        .Select(t => t.parent.GetComponent<MainlandLevel>().level).ToArray();
 
     [Fact]
     public void OpeningTheMapLocatesTheFirstLockedLevel()
@@ -51,8 +53,7 @@ public class MapTests
         Assert.Equal(Enumerable.Range(9, 9), center.levels.Select(l => l.level));
         Assert.Equal(new[] { "played", "played", "played", "playing", "wait", "wait", "wait", "wait", "wait" },
             center.levels.Select(l => l.meshRenderer.sharedMaterial.name));
-        Assert.Equal(new[] { 12 }, panel.GetComponentsInChildren<Transform>().Where(t => t.name == "MainlandArrow(Clone)")
-            .Select(t => t.parent.GetComponent<MainlandLevel>().level));
+        Assert.Equal(new[] { 12 }, ArrowLevels(panel));
         Assert.Equal(8, center.levels[0].GetComponent<MeshFilter>().mesh.vertices.Length);
 
         var target = 12 / 9f * 44.8f - 2;
@@ -64,8 +65,7 @@ public class MapTests
         // With every level unlocked, the map locates the last one.
         panel = Open(28);
         Assert.Equal(26 / 9f * 44.8f - 2, Angle(panel), 2);
-        Assert.Equal(new[] { 27 }, panel.GetComponentsInChildren<Transform>().Where(t => t.name == "MainlandArrow(Clone)")
-            .Select(t => t.parent.GetComponent<MainlandLevel>().level));
+        Assert.Equal(new[] { 27 }, ArrowLevels(panel));
     }
 
     [Fact]
